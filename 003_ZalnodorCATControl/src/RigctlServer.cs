@@ -406,6 +406,7 @@ public class RigctlServer
                     if (!string.IsNullOrWhiteSpace(_txVFO))
                         _mainForm.radioStatus.TXvfo = _txVFO;
                 }
+                _mainForm.radioStatus.SplitEnabled = _splitMode == "1";
                 if (!string.IsNullOrWhiteSpace(_splitMode))
                 {
                     // new split notation execute SP# with SP0 or SP1

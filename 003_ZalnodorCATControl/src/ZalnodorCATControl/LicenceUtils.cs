@@ -64,10 +64,10 @@ namespace ZalnodorCATControl
             // no stored license, or the trial period has passed
             if (string.IsNullOrWhiteSpace(licenseString) || DateTime.Now - lastRunDate >= TimeSpan.FromDays(7))
             {
-                // InvalidData matches no other case in the switch below, so it drops to the
+                // UNDEFINED matches no other case in the switch below, so it drops to the
                 // default branch and activation goes online. After 7 days this happens even when a
                 // licence string is stored.
-                status = LicenseStatus.InvalidData;
+                status = LicenseStatus.UNDEFINED;
                 // need to get an email address
                 if (string.IsNullOrWhiteSpace(email))
                 {
@@ -100,14 +100,14 @@ namespace ZalnodorCATControl
                 Program.License = (GenericLicense)LicenseHandler.ParseLicenseFromBASE64String(typeof(GenericLicense), Program.AssemblyTitle, licenseString, _certPubicKeyData, out status, out statusmsg);
             }
 
-            // Only Ok lets the program run without a network call. Every other status, apart from
+            // Only VALID lets the program run without a network call. Every other status, apart from
             // a declined renewal, goes through ValidateLicence.
             switch (status)
             {
-                case LicenseStatus.Ok:
+                case LicenseStatus.VALID:
                     proceedWithProgram = true;
                     break;
-                case LicenseStatus.ExpiredLicense:
+                case LicenseStatus.EXPIRED:
                     // popup question dialog about forcing activation manually
                     if (MessageBox.Show(string.Format("Your license has expired on {0}" + Environment.NewLine +
                         "Would you like to renew it? (Y/N)", Program.License.ExpiryDate), "License Expired",
@@ -124,7 +124,7 @@ namespace ZalnodorCATControl
                         proceedWithProgram = false;
                     }
                     break;
-                case LicenseStatus.MachineMismatch:
+                case LicenseStatus.INVALID:
                     // attempt to contact web server
                     proceedWithProgram = await Task.Run(() => ValidateLicence());
                     break;
@@ -177,7 +177,7 @@ namespace ZalnodorCATControl
                 }
                 // This tests the string rather than the ActivateLicense result. Any string NLA
                 // still holds is parsed and checked against the certificate, and the method
-                // returns true only if that check gives Ok.
+                // returns true only if that check gives VALID.
                 if (!string.IsNullOrWhiteSpace(NLA.LicenseBASE64String)) // a new license was written
                 {
                     // validate the license string and parse it into a GenericLicense class
@@ -185,9 +185,9 @@ namespace ZalnodorCATControl
                     string licstatus;
                     Program.License = (GenericLicense)LicenseHandler.ParseLicenseFromBASE64String(typeof(GenericLicense), Program.AssemblyTitle,
                         NLA.LicenseBASE64String, _certPubicKeyData, out licStatus, out licstatus);
-                    // Program.License is set even when the status is not Ok, but only Ok counts as
+                    // Program.License is set even when the status is not VALID, but only VALID counts as
                     // success.
-                    return licStatus == LicenseStatus.Ok;
+                    return licStatus == LicenseStatus.VALID;
                 }
             }
             return false;
@@ -233,9 +233,8 @@ namespace ZalnodorCATControl
                                         licenseDataDisplayValue = licenseValue.ToString().ToUpper();
                                         break;
                                     case ShowInLicenseInfoAttribute.FormatType.DateTime:
-                                        // Date and DateTime both use the default
-                                        // DateTime.ToString, so the time part is shown in both
-                                        // cases.
+                                        // DateTime shows the date and the time, Date the date
+                                        // alone.
                                         if (prop.PropertyType == typeof(DateTime))
                                         {
                                             licenseDataDisplayValue = ((DateTime)licenseValue).ToString();
@@ -245,7 +244,7 @@ namespace ZalnodorCATControl
                                     case ShowInLicenseInfoAttribute.FormatType.Date:
                                         if (prop.PropertyType == typeof(DateTime))
                                         {
-                                            licenseDataDisplayValue = ((DateTime)licenseValue).ToString();
+                                            licenseDataDisplayValue = ((DateTime)licenseValue).ToShortDateString();
                                         }
                                         else licenseDataDisplayValue = licenseValue.ToString();
                                         break;
