@@ -19,6 +19,9 @@ namespace ObmeDor.QLicense
             Enum
         }
 
+        /// <summary>
+        /// Marks a property as listed or not, under a label and in a format.
+        /// </summary>
         public ShowInLicenseInfoAttribute(bool showInLicenseInfo, string displayAs, FormatType dataFormatType)
         {
             ShowInLicenseInfo = showInLicenseInfo;
