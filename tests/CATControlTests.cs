@@ -80,7 +80,7 @@ namespace ZalnodorCATControl.Tests
                         MainForm mainForm = new MainForm();
                         mainForm.Shown += (sender, e) => Task.Run(() =>
                         {
-                            answers = Exchange("F 14250000\nbogus\n", 4);
+                            answers = Exchange("F 14250000\nbogus\n", 2);
                             mainForm.BeginInvoke(new Action(() =>
                             {
                                 windowLog = mainForm.Controls[0].Text;
@@ -90,7 +90,7 @@ namespace ZalnodorCATControl.Tests
                         Application.Run(mainForm);
                     });
 
-                    Assert.Equal("RPRT 0\n\nRPRT -1\n\n", answers);
+                    Assert.Equal("RPRT 0\nRPRT -1\n", answers);
                     Assert.Contains("Command Parse failed for bogus", windowLog);
                     Assert.Equal("FA00014250000;", radio.StandardOutput.ReadLine());
                 }

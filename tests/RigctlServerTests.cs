@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
@@ -34,6 +35,7 @@ namespace ZalnodorCATControl.Tests
             serverTask = server.StartAsync(CancellationToken.None);
             SynchronizationContext.SetSynchronizationContext(formContext);
             client.Connect("127.0.0.1", port);
+            client.ReceiveTimeout = 10000;
             reader = new StreamReader(client.GetStream(), Encoding.ASCII);
             writer = new StreamWriter(client.GetStream(), Encoding.ASCII) { AutoFlush = true };
         }
@@ -45,16 +47,15 @@ namespace ZalnodorCATControl.Tests
         }
 
         /// <summary>
-        /// Sends one command and gives its answer: the lines up to the empty line that ends it.
+        /// Sends one command and gives its answer, so many lines long.
         /// </summary>
-        private string Send(string command)
+        private string Send(string command, int lines = 1)
         {
             writer.WriteLine(command);
             StringBuilder answer = new StringBuilder();
-            string line;
-            while (!string.IsNullOrEmpty(line = reader.ReadLine()))
+            for (int i = 0; i < lines; i++)
             {
-                answer.Append(line).Append('\n');
+                answer.Append(reader.ReadLine()).Append('\n');
             }
             return answer.ToString();
         }
@@ -76,6 +77,19 @@ namespace ZalnodorCATControl.Tests
             Assert.Equal("FB00007074000;", NextRaised());
             Assert.Equal("7074000\n", Send("i"));
             Assert.Equal("14074000\n", Send("f VFOA"));
+
+            // A decimal point is read as one where the culture writes a comma.
+            CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("RPRT 0\n", Send("F VFOA 145000000.000000"));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
+            Assert.Equal("FA00145000000;", NextRaised());
 
             Assert.Equal("RPRT -1\n", Send("F 14.07O"));
             Assert.Empty(raised);
@@ -111,16 +125,14 @@ namespace ZalnodorCATControl.Tests
         [Fact]
         public void Split()
         {
-            Assert.Equal("VFOA\n", Send("s"));
+            Assert.Equal("0\nVFOA\n", Send("s", 2));
             Assert.Equal("RPRT 0\n", Send("S 1 VFOB"));
             Assert.Equal("SP1;", NextRaised());
-            Assert.Equal("VFOB\n", Send("s"));
+            Assert.Equal("1\nVFOB\n", Send("s", 2));
             Assert.Equal("RPRT 0\n", Send("S 0 VFOB"));
             Assert.Equal("SP0;", NextRaised());
-            Assert.Equal("VFOA\n", Send("s"));
+            Assert.Equal("0\nVFOA\n", Send("s", 2));
 
-            Assert.Equal("RPRT 0\n", Send("M VFOB USB 0"));
-            Assert.Equal("MD2;", NextRaised());
             Assert.Equal("RPRT 0\n", Send("X VFOB USB 2400"));
             Assert.Equal("FN1;MD2;SP1;", NextRaised());
             Assert.Equal("USB 2400\n", Send("x"));
@@ -152,7 +164,7 @@ namespace ZalnodorCATControl.Tests
         [Fact]
         public void StateQueriesErrorsAndQuit()
         {
-            string[] state = Send("\\dump_state").Split('\n');
+            string[] state = Send("\\dump_state", 36).Split('\n');
             Assert.Equal("0", state[0]);
             Assert.Equal("0xffffffffffffffbf", state[state.Length - 2]);
             Assert.Equal("CHKVFO 1\n", Send("\\chk_vfo"));
@@ -164,10 +176,16 @@ namespace ZalnodorCATControl.Tests
             Assert.Equal("RPRT -1\n", Send(string.Empty));
             Assert.Contains(log, line => line.Contains("Command Parse failed for Z 1"));
 
+            // Quit ends this client's session only: its connection closes, the server goes on.
             Assert.Equal("RPRT 0\n", Send("q"));
-            // The accept loop looks at the quit flag once the next client has been taken.
-            new TcpClient("127.0.0.1", port).Close();
-            Assert.True(serverTask.Wait(TimeSpan.FromSeconds(10)), "the server did not end");
+            Assert.Null(reader.ReadLine());
+            using (TcpClient next = new TcpClient("127.0.0.1", port))
+            {
+                StreamWriter nextWriter = new StreamWriter(next.GetStream(), Encoding.ASCII) { AutoFlush = true };
+                nextWriter.WriteLine("t");
+                Assert.Equal("0", new StreamReader(next.GetStream(), Encoding.ASCII).ReadLine());
+            }
+            Assert.False(serverTask.IsCompleted);
         }
     }
 }

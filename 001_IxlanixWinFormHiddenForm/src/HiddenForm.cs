@@ -19,8 +19,8 @@ namespace Ixlanix.WinForm.HiddenForm
         private void HiddenForm_Load(object source, EventArgs e)
         {
             // Runs at Load, once Handle exists, so the window is detached after creation rather
-            // than in the constructor.
-            SetParent(Handle, new IntPtr(-1));
+            // than in the constructor; -3 is the message-only parent.
+            SetParent(Handle, new IntPtr(-3));
         }
     }
 }

@@ -1,5 +1,6 @@
 using ZalnodorCATControl;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net.Sockets;
 using System.Net;
@@ -19,6 +20,7 @@ public class RigctlServer
     private string _passband;
     private string _keyspd = "15";
     bool _running;
+    private readonly object _commandLock = new object();
 
     public event EventHandler<string> OnCommandReceived;
 
@@ -35,6 +37,7 @@ public class RigctlServer
     {
         _running = true;
         _server.Start();
+        cancellationToken.Register(() => _server.Stop());
         while (!cancellationToken.IsCancellationRequested && _running)
         {
             var client = await _server.AcceptTcpClientAsync();
@@ -58,14 +61,19 @@ public class RigctlServer
                     string response;
                     try
                     {
-                        response = ProcessCommand(command);
+                        lock (_commandLock)
+                        {
+                            response = ProcessCommand(command);
+                        }
                     }
                     catch (Exception ex)
                     {
                         logCallback?.Invoke($"{DateTime.UtcNow:O} | Exception: {ex.Message} for {command}");
                         response = "RPRT -1\n";
                     }
-                    await writer.WriteLineAsync(response);
+                    await writer.WriteAsync(response);
+                    if (command.StartsWith("q", StringComparison.OrdinalIgnoreCase))
+                        break;
                 }
             }
         }
@@ -141,7 +149,6 @@ public class RigctlServer
         {
             case "q": // exit
             case "Q":
-                _running = false;
                 return "RPRT 0\n";
             case "f": // get vfo freq                        
                 response = string.Empty;
@@ -227,7 +234,7 @@ public class RigctlServer
                         _vfo = "VFOA";
                         response = "X";
                     }
-                    if (double.TryParse(response, out var freqD))
+                    if (double.TryParse(response, NumberStyles.Float, CultureInfo.InvariantCulture, out var freqD))
                     {
                         if (_vfo == "VFOA")
                         {
@@ -275,7 +282,7 @@ public class RigctlServer
                         _vfo = _mainForm.radioStatus.CurrVFO;
                         response = command.Split(' ')[1];
                     }
-                    if (double.TryParse(response, out var freqD))
+                    if (double.TryParse(response, NumberStyles.Float, CultureInfo.InvariantCulture, out var freqD))
                     {
                         if (_vfo == "VFOA")
                         {
@@ -418,7 +425,7 @@ public class RigctlServer
                     logCallback?.Invoke($"{DateTime.UtcNow:O} | Command Parse failed for {command}");
                     return "RPRT -1\n";
                 }
-            case "s": // get split tx vfo
+            case "s": // get split state and tx vfo
                 if (_mainForm.radioStatus.SplitEnabled)
                 {
                     _txVFO = _mainForm.radioStatus.TXvfo;
@@ -429,7 +436,7 @@ public class RigctlServer
                 {
                     _txVFO = _mainForm.radioStatus.CurrVFO;
                 }
-                return _txVFO + "\n";
+                return (_mainForm.radioStatus.SplitEnabled ? "1" : "0") + "\n" + _txVFO + "\n";
             case "T":
                 if (spaces >= 3)
                     _ptt = command.Split(' ')[2];
@@ -462,6 +469,10 @@ public class RigctlServer
                 var vfoX = _mainForm.GetVFONumber(_vfo);
                 var modeX = command.Split(' ')[2];
                 var modeNX = _mainForm.GetModeNumber(modeX);
+                if (_vfo == "VFOA")
+                    _mainForm.radioStatus.VFOAMode = modeX;
+                else
+                    _mainForm.radioStatus.VFOBMode = modeX;
                 if (command.Split(' ')[3] != "-1")
                     _passband = command.Split(' ')[3];
                 _mainForm.radioStatus.SplitEnabled = true;
