@@ -133,7 +133,7 @@ public class RigctlServer
                      "0xffffffffffffffff\n" +
                      "0xffffffffffffffbf\n";
             case "\\get_lock_mode":
-                return ((_mainForm.radioStatus.LockMode) ? "1" : "0") + "\n";
+                return (_mainForm.radioStatus.LockMode ? "1" : "0") + "\n";
         }
 
         if (command.Length == 0)
@@ -157,13 +157,11 @@ public class RigctlServer
                     _vfo = _mainForm.radioStatus.CurrVFO = command.Split(' ')[1];
                     if (_vfo == "VFOA")
                     {
-                        var freq = int.Parse(_mainForm.radioStatus.VFOAFrequency);
-                        response = freq.ToString();
+                        response = int.Parse(_mainForm.radioStatus.VFOAFrequency).ToString();
                     }
                     else if (_vfo == "VFOB")
                     {
-                        var freq = int.Parse(_mainForm.radioStatus.VFOBFrequency);
-                        response = freq.ToString();
+                        response = int.Parse(_mainForm.radioStatus.VFOBFrequency).ToString();
                     }
                 }
                 else
@@ -171,13 +169,11 @@ public class RigctlServer
                     _vfo = _mainForm.radioStatus.CurrVFO;
                     if (_vfo == "VFOA")
                     {
-                        var freq = int.Parse(_mainForm.radioStatus.VFOAFrequency);
-                        response = freq.ToString();
+                        response = int.Parse(_mainForm.radioStatus.VFOAFrequency).ToString();
                     }
                     else
                     {
-                        var freq = int.Parse(_mainForm.radioStatus.VFOBFrequency);
-                        response = freq.ToString();
+                        response = int.Parse(_mainForm.radioStatus.VFOBFrequency).ToString();
                     }
                 }
 
@@ -190,13 +186,11 @@ public class RigctlServer
                     _vfo = _mainForm.radioStatus.CurrVFO = command.Split(' ')[1];
                     if (_vfo == "VFOA")
                     {
-                        var freq = int.Parse(_mainForm.radioStatus.VFOAFrequency);
-                        response = freq.ToString();
+                        response = int.Parse(_mainForm.radioStatus.VFOAFrequency).ToString();
                     }
                     else if (_vfo == "VFOB")
                     {
-                        var freq = int.Parse(_mainForm.radioStatus.VFOBFrequency);
-                        response = freq.ToString();
+                        response = int.Parse(_mainForm.radioStatus.VFOBFrequency).ToString();
                     }
                 }
                 else
@@ -204,13 +198,11 @@ public class RigctlServer
                     _vfo = _mainForm.radioStatus.CurrVFO;
                     if (_vfo == "VFOA")
                     {
-                        var freq = int.Parse(_mainForm.radioStatus.VFOAFrequency);
-                        response = freq.ToString();
+                        response = int.Parse(_mainForm.radioStatus.VFOAFrequency).ToString();
                     }
                     else if (_vfo == "VFOB")
                     {
-                        var freq = int.Parse(_mainForm.radioStatus.VFOBFrequency);
-                        response = freq.ToString();
+                        response = int.Parse(_mainForm.radioStatus.VFOBFrequency).ToString();
                     }
                 }
 
@@ -238,15 +230,13 @@ public class RigctlServer
                     {
                         if (_vfo == "VFOA")
                         {
-                            var v = (long)freqD;
-                            var vfoAFreq = v.ToString("D11");
+                            var vfoAFreq = ((long)freqD).ToString("D11");
                             _mainForm.radioStatus.VFOAFrequency = vfoAFreq;
                             OnCommandReceived?.Invoke(this, "FA" + vfoAFreq + ";");
                         }
                         else if (_vfo == "VFOB")
                         {
-                            var v = (long)freqD;
-                            var vfoBFreq = v.ToString("D11");
+                            var vfoBFreq = ((long)freqD).ToString("D11");
                             _mainForm.radioStatus.VFOBFrequency = vfoBFreq;
                             OnCommandReceived?.Invoke(this, "FB" + vfoBFreq + ";");
                         }
@@ -286,15 +276,13 @@ public class RigctlServer
                     {
                         if (_vfo == "VFOA")
                         {
-                            var v = (long)freqD;
-                            var vfoAFreq = v.ToString("D11");
+                            var vfoAFreq = ((long)freqD).ToString("D11");
                             _mainForm.radioStatus.VFOAFrequency = vfoAFreq;
                             OnCommandReceived?.Invoke(this, "FA" + vfoAFreq + ";");
                         }
                         else if (_vfo == "VFOB")
                         {
-                            var v = (long)freqD;
-                            var vfoBFreq = v.ToString("D11");
+                            var vfoBFreq = ((long)freqD).ToString("D11");
                             _mainForm.radioStatus.VFOBFrequency = vfoBFreq;
                             OnCommandReceived?.Invoke(this, "FB" + vfoBFreq + ";");
                         }
@@ -370,7 +358,6 @@ public class RigctlServer
                 return "RPRT 0\n";
             case "m": // get mode commands
                 var mode = string.Empty;
-                spaces = command.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Length;
                 if (spaces >= 2)
                 {
                     _vfo = _mainForm.radioStatus.CurrVFO = command.Split(' ')[1];
@@ -456,8 +443,7 @@ public class RigctlServer
                     logCallback?.Invoke($"{DateTime.UtcNow:O} | Command Parse failed for {command}");
                     return "RPRT -1\n";
                 }
-                var vfoV = _mainForm.GetVFONumber(_vfo);
-                OnCommandReceived?.Invoke(this, "FN" + vfoV + ";");
+                OnCommandReceived?.Invoke(this, "FN" + _mainForm.GetVFONumber(_vfo) + ";");
                 return "RPRT 0\n";
             case "v":
                 _vfo = _mainForm.radioStatus.CurrVFO;
