@@ -143,7 +143,7 @@ public class RigctlServer
         }
 
         var cmd = command.Substring(0, 1); // these could be upper or lower case
-        var spaces = command.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Length;
+        var wordCount = command.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Length;
 
         switch (cmd)
         {
@@ -152,7 +152,7 @@ public class RigctlServer
                 return "RPRT 0\n";
             case "f": // get vfo freq                        
                 response = string.Empty;
-                if (spaces >= 2)
+                if (wordCount >= 2)
                 {
                     _vfo = _mainForm.radioStatus.CurrVFO = command.Split(' ')[1];
                     if (_vfo == "VFOA")
@@ -181,7 +181,7 @@ public class RigctlServer
 
             case "i": // get if freq
                 response = string.Empty;
-                if (spaces >= 2)
+                if (wordCount >= 2)
                 {
                     _vfo = _mainForm.radioStatus.CurrVFO = command.Split(' ')[1];
                     if (_vfo == "VFOA")
@@ -211,12 +211,12 @@ public class RigctlServer
             case "F": // set vfo freq
                 try
                 {
-                    if (spaces >= 3)
+                    if (wordCount >= 3)
                     {
                         _vfo = _mainForm.radioStatus.CurrVFO = command.Split(' ')[1];
                         response = command.Split(' ')[2];
                     }
-                    else if (spaces >= 2)
+                    else if (wordCount >= 2)
                     {
                         _vfo = _mainForm.radioStatus.CurrVFO;
                         response = command.Split(' ')[1];
@@ -262,7 +262,7 @@ public class RigctlServer
             case "I": // set if freq
                 try
                 {
-                    if (spaces >= 3)
+                    if (wordCount >= 3)
                     {
                         _vfo = _mainForm.radioStatus.CurrVFO = command.Split(' ')[1];
                         response = command.Split(' ')[2];
@@ -305,7 +305,7 @@ public class RigctlServer
                 }
                 break;
             case "L": // set level command
-                if (spaces >= 3)
+                if (wordCount >= 3)
                 {
                     if (command.Split(' ')[1] == "KEYSPD")
                         _keyspd = command.Split(' ')[2];
@@ -326,7 +326,7 @@ public class RigctlServer
             case "M": // set mode
                 var modeM = string.Empty;
                 var modeN = string.Empty;
-                if (spaces >= 4)
+                if (wordCount >= 4)
                 {
                     _vfo = _mainForm.radioStatus.CurrVFO = command.Split(' ')[1];
                     modeM = command.Split(' ')[2];
@@ -358,7 +358,7 @@ public class RigctlServer
                 return "RPRT 0\n";
             case "m": // get mode commands
                 var mode = string.Empty;
-                if (spaces >= 2)
+                if (wordCount >= 2)
                 {
                     _vfo = _mainForm.radioStatus.CurrVFO = command.Split(' ')[1];
                     if (_vfo == "VFOA")
@@ -385,7 +385,7 @@ public class RigctlServer
                 return mode + "\n";
             case "S": // set the split mode
                 _splitMode = string.Empty;
-                if (spaces >= 4)
+                if (wordCount >= 4)
                 {
                     _vfo = _mainForm.radioStatus.CurrVFO = command.Split(' ')[1];
                     _splitMode = command.Split(' ')[2];
@@ -425,7 +425,7 @@ public class RigctlServer
                 }
                 return (_mainForm.radioStatus.SplitEnabled ? "1" : "0") + "\n" + _txVFO + "\n";
             case "T":
-                if (spaces >= 3)
+                if (wordCount >= 3)
                     _ptt = command.Split(' ')[2];
                 else
                     _ptt = command.Split(' ')[1];
